@@ -1,0 +1,6 @@
+/// <summary>
+/// Holds no state or behaviour of its own.
+/// </summary>
+public class Player
+{
+}
