@@ -17,6 +17,12 @@ public struct PassageLinksResult
   }
 }
 
+public struct PassageTextResult
+{
+  public string text;
+  public int endIndex;
+}
+
 public struct TextEffect
 {
   public string type;
@@ -723,10 +729,11 @@ public class FormatParser
 
     var = var.Trim();
 
-    // Any double quote marks the value as a literal string, with the quotes removed.
-    if (var.Contains(@""""))
+    // Any double quote, plain or as &quot;, marks the value as a literal string, with the quotes
+    // removed.
+    if (Regex.IsMatch(var, @"""|&quot;"))
     {
-      return var.Replace(@"""", string.Empty);
+      return Regex.Replace(var, @"""|&quot;", string.Empty);
     }
 
 
