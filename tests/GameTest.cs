@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// A fresh run of the host's scene for each test, saving in a folder of its own.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly string saveFolder = Path.Combine(Path.GetTempPath(), "story-test-" + Guid.NewGuid().ToString("N"));
+    protected Host host;
+
+    protected GameTest()
+    {
+        Engine.Reset();
+        Application.persistentDataPath = saveFolder;
+        host = new Host();
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        if (Directory.Exists(saveFolder)) Directory.Delete(saveFolder, true);
+    }
+
+    /// <summary>Ends this run of the game and starts a second one on the same save folder.</summary>
+    protected string Restart()
+    {
+        host.Stop();
+        Engine.Reset();
+        host = new Host();
+        return host.Start();
+    }
+
+    /// <summary>Runs game time until the condition holds, failing after maxSeconds.</summary>
+    protected static void RunUntil(Func<bool> condition, float maxSeconds = 120f)
+    {
+        for (float t = 0; !condition(); t += Engine.DeltaTime)
+        {
+            Assert.True(t < maxSeconds, "timed out");
+            Engine.Frame();
+        }
+    }
+
+    protected static bool Clickable(string name)
+    {
+        return UnityEngine.Object.FindObjectsOfType<Button>().Any(b => b.name == name && b.IsInteractable());
+    }
+
+    protected static string[] Texts(string objectName)
+    {
+        return UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().Where(t => t.name == objectName).Select(t => t.text).ToArray();
+    }
+}
