@@ -53,6 +53,7 @@ public class Host
         catch (Exception e)
         {
             Exception cause = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+            Console.Error.WriteLine(cause);
             return "error: " + cause.Message + "\n";
         }
         if (words[0] != "wait") Engine.Run(StepSeconds);

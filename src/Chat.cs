@@ -1189,12 +1189,12 @@ public class Chat : MonoBehaviour {
 
 	private void SaveProgress(StoryStatus status = StoryStatus.READING) {
 		history.currentFrame = currentFrame;
-		GameController.instance.SaveCheckPoint(story, history, variables, StoryStatus.READING);
+		GameController.instance.SaveCheckPoint(story, history, variables, status);
 	}
 
 	private void SaveDeathCheckpoint(StoryStatus status = StoryStatus.READING) {
 		history.currentFrame = currentFrame;
-        GameController.instance.SaveDeathCheckPoint(story, history, variables, StoryStatus.READING);
+        GameController.instance.SaveDeathCheckPoint(story, history, variables, status);
 	}
 	#endregion
 	

@@ -444,8 +444,10 @@ namespace UnityEngine
         }
 
         /// <summary>Gives each public field left null what Unity's serializer would leave.</summary>
-        static void Fill(Component component)
+        internal static void Fill(Component component)
         {
+            if (component.filled || !(component is MonoBehaviour)) return;
+            component.filled = true;
             for (Type type = component.GetType(); IsOwnType(type); type = type.BaseType)
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
@@ -558,6 +560,7 @@ namespace UnityEngine
                     if (CopyValue(field.GetValue(from), map, out value)) field.SetValue(to, value);
                 }
             }
+            to.filled = from.filled;
         }
 
         static bool CopyValue(object value, Dictionary<Object, Object> map, out object copy)

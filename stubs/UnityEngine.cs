@@ -2,12 +2,13 @@
 // with only the members the game's scripts call. Engine.cs runs them the way Unity would.
 //
 // The scene and the prefabs are not written. What they would hold is made on demand:
-// - when a component wakes, each public field left null gets what Unity's serializer would
-//   leave (string "", an empty array or list, a new serializable object), and each GameObject or
-//   component reference gets a new blank child object named after the field, holding that
-//   component;
 // - GetComponent<T>, GetComponentInChildren<T> and GetComponentInParent<T> add a T where there is
 //   none, and Transform.Find makes a missing path of children;
+// - each public field left null, when such a component is added or when any component wakes, gets
+//   what Unity's serializer would leave (string "", an empty array or list, a new serializable
+//   object), and each GameObject or component reference gets a new blank child object named after
+//   the field, holding that component (AddComponent on an inactive object leaves time to set the
+//   fields first, as the scene would);
 // - GetComponents, GetComponentsInChildren and FindObjectsOfType return only what exists.
 using System;
 using System.Collections;
@@ -156,9 +157,14 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>The component of that type, or a new one holding what the prefab would.</summary>
         internal Component FindOrAdd(Type type)
         {
-            return Find(type) ?? Engine.AddComponent(this, type);
+            Component found = Find(type);
+            if (found != null) return found;
+            found = Engine.AddComponent(this, type);
+            Engine.Fill(found);
+            return found;
         }
 
         public T GetComponent<T>()
@@ -169,7 +175,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>()
         {
             Component found = Find(typeof(T)) ?? FindInActiveChildren(typeof(T));
-            return (T)(object)(found ?? Engine.AddComponent(this, typeof(T)));
+            return (T)(object)(found ?? FindOrAdd(typeof(T)));
         }
 
         Component FindInActiveChildren(Type type)
@@ -219,6 +225,7 @@ namespace UnityEngine
         [NonSerialized] internal GameObject owner;
         [NonSerialized] internal bool awoken;
         [NonSerialized] internal bool started;
+        [NonSerialized] internal bool filled;
 
         public GameObject gameObject
         {

@@ -46,6 +46,58 @@ public abstract class GameTest : IDisposable
         }
     }
 
+    /// <summary>Runs a host command, which must not fail.</summary>
+    protected string Do(string command)
+    {
+        string screen = host.Execute(command);
+        Assert.DoesNotContain("error:", screen);
+        return screen;
+    }
+
+    /// <summary>Starts the game and a new game from the menu.</summary>
+    protected void NewGame()
+    {
+        host.Start();
+        Do("StoryController.OnClickNewStory");
+    }
+
+    /// <summary>Taps to type once the reply is due, and sends it once it is written.</summary>
+    protected void Reply()
+    {
+        RunUntil(() => Clickable("tapToTypeButton"));
+        Do("click tapToTypeButton");
+        RunUntil(() => Clickable("sendButton"));
+        Do("click sendButton");
+    }
+
+    /// <summary>Taps to type once the choices are due, picks the Nth and confirms it.</summary>
+    protected void Choose(int n)
+    {
+        RunUntil(() => Clickable("tapToTypeButton"));
+        Do("click tapToTypeButton");
+        RunUntil(() => Texts("inputChoiceButtonPrefab(Clone)").Length > 0 && Texts("inputChoiceButtonPrefab(Clone)").All(t => t != ""));
+        Do("click inputChoiceButtonPrefab(Clone) " + n);
+        Do("Chat.ConfirmChoice");
+    }
+
+    /// <summary>Plays chapter one to its victory and begins chapter two.</summary>
+    protected void WinChapterOne()
+    {
+        NewGame();
+        Reply();
+        Choose(1);
+        Reply();
+        RunUntil(() => Clickable("victoryButton"));
+        Do("click victoryButton");
+        Do("StoryController.NextChapter");
+    }
+
+    protected static string[] Bubbles()
+    {
+        return Chat.instance.chatContent.GetComponentsInChildren<ChatMessageHelper>()
+            .Select(b => string.Join(" ", b.container.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text))).ToArray();
+    }
+
     protected static bool Clickable(string name)
     {
         return UnityEngine.Object.FindObjectsOfType<Button>().Any(b => b.name == name && b.IsInteractable());

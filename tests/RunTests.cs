@@ -20,7 +20,7 @@ public class RunTests : GameTest
     public void NewGamePlaysIzzysFirstBubblesUntilYourReplyIsDue()
     {
         host.Start();
-        string screen = host.Execute("StoryController.OnClickNewStory");
+        string screen = Do("StoryController.OnClickNewStory");
 
         Assert.Contains("view: viewChat", screen);
         Assert.True(Contacts.instance.HasContact("izzy"));
