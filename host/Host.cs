@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -80,11 +81,19 @@ public class Host
         return returned == null ? string.Empty : "=> " + returned + "\n";
     }
 
+    /// <summary>Clicks the Nth clickable button named so, or else taps the Nth object named so that takes pointer clicks.</summary>
     static void Click(string name, int n)
     {
         Button[] buttons = Clickable().Where(b => b.name == name).ToArray();
-        if (buttons.Length < n) throw new ArgumentException("no button " + name + (n > 1 ? " " + n : string.Empty) + " to click");
-        buttons[n - 1].onClick.Invoke();
+        if (buttons.Length >= n)
+        {
+            buttons[n - 1].onClick.Invoke();
+            return;
+        }
+        IPointerClickHandler[] tappable = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+            .Where(c => c.name == name && c.enabled && c is IPointerClickHandler).Cast<IPointerClickHandler>().ToArray();
+        if (tappable.Length < n) throw new ArgumentException("nothing named " + name + (n > 1 ? " " + n : string.Empty) + " to click");
+        tappable[n - 1].OnPointerClick(new PointerEventData());
     }
 
     static IEnumerable<Button> Clickable()

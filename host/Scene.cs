@@ -28,7 +28,13 @@ public static class Scene
             views.viewChapters = CreateView<View>("viewChapters");
             views.viewCameraRoll = CreateView<View>("viewCameraRoll");
             views.viewChapters.gameObject.AddComponent<ChaptersController>();
-            views.viewCameraRoll.gameObject.AddComponent<CameraRollController>();
+            CameraRollController cameraRoll = views.viewCameraRoll.gameObject.AddComponent<CameraRollController>();
+            // The camera roll's picture opens in full screen when tapped.
+            cameraRoll.imagePrefab = new GameObject("imagePrefab");
+            cameraRoll.imagePrefab.transform.SetParent(cameraRoll.transform, false);
+            ImageFullscreenHelper picture = cameraRoll.imagePrefab.AddComponent<ImageFullscreenHelper>();
+            picture.image = cameraRoll.imagePrefab.AddComponent<UnityEngine.UI.Image>();
+            picture.adjustImageSize = cameraRoll.imagePrefab.AddComponent<AdjustImageSize>();
         });
         Create<GameController>("GameController", game => game.firstChapter = FirstChapter);
         Create<StoryController>("StoryController", null);
@@ -50,9 +56,9 @@ public static class Scene
         Create<ModalController>("ModalController", null);
         Create<GameStart>("GameStart", null);
 
-        // What the scene shows at first: the chat's inputs and effects wait hidden, the voice
-        // recorder works with the chat's own send button and text reveal, and the loading screen
-        // and the dialog hold their own texts and buttons.
+        // What the scene shows at first: the chat's inputs and effects and a contact's marks wait
+        // hidden, the voice recorder works with the chat's own send button and text reveal, and
+        // the loading screen and the dialog hold their own texts and buttons.
         Chat chatScreen = Chat.instance;
         VoiceHelper voice = chatScreen.voiceHelper;
         UnityEngine.Object.Destroy(voice.sendButton.gameObject);
@@ -67,6 +73,13 @@ public static class Scene
             chatScreen.shatter, chatScreen.rain.gameObject, chatScreen.fakeDeath, chatScreen.theEndButton.gameObject })
         {
             hidden.SetActive(false);
+        }
+        foreach (GameObject contact in new[] { Contacts.instance.contactPrefab, Contacts.instance.flyingPrefab })
+        {
+            ContactHelper marks = contact.GetComponent<ContactHelper>();
+            marks.notificationImage.gameObject.SetActive(false);
+            marks.writeNotificationImage.gameObject.SetActive(false);
+            marks.writingAnimation.SetActive(false);
         }
         ModalController modal = ModalController.instance;
         foreach (Component part in new Component[] { modal.title, modal.message, modal.confirmButton, modal.cancelButton })

@@ -397,6 +397,10 @@ public class GameController : MonoBehaviour {
 	}
 
 	public void SetQualityLevel(float qualityLevel) {
+		QualitySettings.SetQualityLevel((int)qualityLevel);
+		qualitySlider.value = qualityLevel;
+		PlayerPrefs.SetFloat("qualityLevel", qualityLevel);
+		PlayerPrefs.Save();
 	}
 
 	public string GetInstallId() {

@@ -122,6 +122,7 @@ namespace UnityEngine
             PlayerPrefs.Forget();
             Resources.Forget();
             Random.Reseed();
+            QualitySettings.level = 0;
             time = 0;
             frame = 0;
             quitRequested = false;

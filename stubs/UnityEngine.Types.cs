@@ -290,7 +290,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Plays nothing aloud: keeps what it plays, at what volume, and for how long.</summary>
+    /// <summary>
+    /// Plays nothing aloud: keeps its clip, which plays for the clip's length or, looping, until
+    /// stopped, and the last clip it played once over it (which isPlaying does not count).
+    /// </summary>
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
@@ -299,17 +302,12 @@ namespace UnityEngine
 
         [NonSerialized] bool playing;
         [NonSerialized] double playedAt;
-        [NonSerialized] double oneShotEnds;
         [NonSerialized] internal AudioClip lastOneShot;
         [NonSerialized] internal float lastOneShotVolume;
 
         public bool isPlaying
         {
-            get
-            {
-                bool clipPlaying = playing && clip != null && (loop || Engine.time - playedAt < clip.length);
-                return clipPlaying || Engine.time < oneShotEnds;
-            }
+            get { return playing && clip != null && (loop || Engine.time - playedAt < clip.length); }
         }
 
         public void Play()
@@ -321,14 +319,12 @@ namespace UnityEngine
         public void Stop()
         {
             playing = false;
-            oneShotEnds = 0;
         }
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             lastOneShot = clip;
             lastOneShotVolume = volumeScale;
-            oneShotEnds = Math.Max(oneShotEnds, Engine.time + clip.length);
         }
     }
 
@@ -643,6 +639,17 @@ namespace UnityEngine
         public static void Quit()
         {
             Engine.quitRequested = true;
+        }
+    }
+
+    /// <summary>Renders nothing: keeps the quality level it is set to.</summary>
+    public static class QualitySettings
+    {
+        internal static int level;
+
+        public static void SetQualityLevel(int index)
+        {
+            level = index;
         }
     }
 

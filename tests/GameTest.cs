@@ -80,8 +80,8 @@ public abstract class GameTest : IDisposable
         Do("Chat.ConfirmChoice");
     }
 
-    /// <summary>Plays chapter one to its victory and begins chapter two.</summary>
-    protected void WinChapterOne()
+    /// <summary>Plays chapter one to its victory and, unless told not to, begins chapter two.</summary>
+    protected void WinChapterOne(bool nextChapter = true)
     {
         NewGame();
         Reply();
@@ -89,13 +89,45 @@ public abstract class GameTest : IDisposable
         Reply();
         RunUntil(() => Clickable("victoryButton"));
         Do("click victoryButton");
-        Do("StoryController.NextChapter");
+        if (nextChapter) Do("StoryController.NextChapter");
     }
 
+    /// <summary>Takes the picture once it is asked for, and sends it.</summary>
+    protected void SendPicture()
+    {
+        RunUntil(() => Clickable("takePictureButton"));
+        Do("click takePictureButton");
+        RunUntil(() => Clickable("sendImageButton"));
+        Do("click sendImageButton");
+    }
+
+    /// <summary>The chat bubbles shown, oldest first.</summary>
+    protected static ChatMessageHelper[] BubbleObjects()
+    {
+        return Chat.instance.chatContent.GetComponentsInChildren<ChatMessageHelper>().Where(b => b.gameObject.name.StartsWith("chatMessage")).ToArray();
+    }
+
+    /// <summary>The texts of the chat bubbles shown, oldest first.</summary>
     protected static string[] Bubbles()
     {
-        return Chat.instance.chatContent.GetComponentsInChildren<ChatMessageHelper>()
-            .Select(b => string.Join(" ", b.container.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text))).ToArray();
+        return BubbleObjects().Select(b => string.Join(" ", b.container.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text))).ToArray();
+    }
+
+    /// <summary>What the action prints on standard output.</summary>
+    protected static string Printed(Action action)
+    {
+        TextWriter console = Console.Out;
+        StringWriter printed = new StringWriter();
+        Console.SetOut(printed);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return printed.ToString();
     }
 
     protected static bool Clickable(string name)

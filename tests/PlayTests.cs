@@ -39,7 +39,7 @@ public class PlayTests : GameTest
         Assert.Equal("Yes. What is going on?", Texts("tmpPrefab(Clone)").Last());
         Do("click sendButton");
         Assert.Equal("Yes. What is going on?", Bubbles().Last());
-        Assert.Equal("you", Chat.instance.chatContent.GetComponentsInChildren<ChatMessageHelper>().Last().name.text);
+        Assert.Equal("you", BubbleObjects().Last().name.text);
         RunUntil(() => Bubbles().Last() == "The lights just went out on the whole street.");
 
         Choose(1);
@@ -76,10 +76,7 @@ public class PlayTests : GameTest
         Engine.Reset();
         host = new Host();
         WinChapterOne();
-        RunUntil(() => Clickable("takePictureButton"));
-        Do("click takePictureButton");
-        RunUntil(() => Clickable("sendImageButton"));
-        Do("click sendImageButton");
+        SendPicture();
         RunUntil(() => Variables().GetHashtable("$contact_sam").GetBool("identified"));
         Assert.Equal("sam", GameController.instance.GetCurrentCheckPoint().history.passageLinks.Last().Name);
     }
@@ -97,7 +94,7 @@ public class PlayTests : GameTest
 
         Do("click sendImageButton");
         Assert.False(Chat.instance.sendImagePanel.activeSelf);
-        ChatMessageHelper picture = Chat.instance.chatContent.GetComponentsInChildren<ChatMessageHelper>().Last();
+        ChatMessageHelper picture = BubbleObjects().Last();
         Assert.NotNull(picture.container.GetComponentsInChildren<ImageFullscreenHelper>().SingleOrDefault());
         Do("ViewController.ChangeView viewCameraRoll");
         Assert.Contains(CameraRollController.instance.container.GetComponentsInChildren<UnityEngine.UI.Image>(), i => i.sprite != null && i.sprite.name == "street_thumb");
@@ -140,10 +137,7 @@ public class PlayTests : GameTest
         RunUntil(() => ChatNotification.instance.message.text == "Battery at 10 percent");
         RunUntil(() => chat.time.text == "8:05am");
         Assert.Equal("icon_day", chat.dayNightIcon.sprite.name);
-        RunUntil(() => Clickable("takePictureButton"));
-        Do("click takePictureButton");
-        RunUntil(() => Clickable("sendImageButton"));
-        Do("click sendImageButton");
+        SendPicture();
         RunUntil(() => ChatNotification.instance.message.text == "Message recieved from unknown contact.");
         Assert.Equal("Unknown", Contacts.instance.contacts.Last().GetComponent<ContactHelper>().name.text);
         RunUntil(() => ChatNotification.instance.message.text == "Sam was added to your contacts.");
@@ -204,10 +198,7 @@ public class PlayTests : GameTest
     public void GameCompleteShowsTheEndThenTheCompletedScreenAndResetGoesBackToTheMenu()
     {
         WinChapterOne();
-        RunUntil(() => Clickable("takePictureButton"));
-        Do("click takePictureButton");
-        RunUntil(() => Clickable("sendImageButton"));
-        Do("click sendImageButton");
+        SendPicture();
         RunUntil(() => Clickable("victoryButton"));
         Assert.Equal("The End", Texts("victoryButton").Single());
 

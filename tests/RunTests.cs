@@ -27,7 +27,7 @@ public class RunTests : GameTest
         Assert.Contains("Chat/chatContent/chatWritePrefab(Clone): Izzy", screen);
 
         RunUntil(() => Clickable("tapToTypeButton"));
-        ChatMessageHelper[] bubbles = Chat.instance.chatContent.GetComponentsInChildren<ChatMessageHelper>();
+        ChatMessageHelper[] bubbles = BubbleObjects();
         Assert.Equal(new[] { "Izzy", "Izzy" }, bubbles.Select(b => b.name.text));
         Assert.Equal(new[] { "7:23 pm", "7:23 pm" }, bubbles.Select(b => b.time.text));
         Assert.Equal(new[] { "Hey, are you still up?", "Something weird is going on outside." }, Texts("tmpPrefab(Clone)"));
