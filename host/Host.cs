@@ -21,12 +21,30 @@ public class Host
     public const float StepSeconds = 0.5f;
 
     Dictionary<TextMeshProUGUI, string> shown = new Dictionary<TextMeshProUGUI, string>();
+    readonly string server;
+
+    /// <summary>
+    /// A host whose game reaches the publisher's services at the server's address (by default the
+    /// environment variable PUBLISHER_SERVER), or, with none, at their own addresses.
+    /// </summary>
+    public Host(string server = null)
+    {
+        this.server = server ?? Environment.GetEnvironmentVariable("PUBLISHER_SERVER");
+    }
 
     /// <summary>Builds the scene, lets the game start and gains focus; gives the first screen.</summary>
     public string Start()
     {
         Scene.Build();
+        if (!string.IsNullOrEmpty(server))
+        {
+            foreach (Route route in Pops.routes.Keys.ToList())
+            {
+                Pops.routes[route] = server.TrimEnd('/') + new Uri(Pops.routes[route]).PathAndQuery;
+            }
+        }
         Engine.Run(2f);
+        WaitForNetwork();
         Engine.Broadcast("OnApplicationFocus", true);
         string stories = string.Join(", ", ResourceController.instance.GetStories().Select(s => s.Name + " \"" + s.data.title + "\""));
         return "stories: " + stories + "\n" + Screen();
@@ -58,7 +76,19 @@ public class Host
             return "error: " + cause.Message + "\n";
         }
         if (words[0] != "wait") Engine.Run(StepSeconds);
+        WaitForNetwork();
         return result + Screen();
+    }
+
+    /// <summary>The network answers in wall-clock time: frames go on, a little slower, until it has (10 seconds at most).</summary>
+    static void WaitForNetwork()
+    {
+        DateTime end = DateTime.Now.AddSeconds(10);
+        while (Engine.NetworkBusy && DateTime.Now < end)
+        {
+            System.Threading.Thread.Sleep(10);
+            Engine.Frame();
+        }
     }
 
     string Run(List<string> words)

@@ -1,8 +1,13 @@
-// Stand-in for BestHTTP's request and response (BestHTTP), with the members the game calls.
-// A request keeps its method, headers, body and timeout; Send() queues it.
+// Stand-in for BestHTTP's request and response (BestHTTP), with the members the game calls: real
+// HTTP through System.Net.Http with the request's method, headers, body and connect timeout. As in
+// BestHTTP, the callback runs on the game's frame loop, with a null response when the server can't
+// be reached.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+using UnityEngine;
 
 namespace BestHTTP
 {
@@ -33,7 +38,7 @@ namespace BestHTTP
     {
         readonly string text;
 
-        public HTTPResponse(string text)
+        internal HTTPResponse(string text)
         {
             this.text = text;
         }
@@ -73,10 +78,59 @@ namespace BestHTTP
             headers[name] = value;
         }
 
+        static readonly Dictionary<TimeSpan, HttpClient> clients = new Dictionary<TimeSpan, HttpClient>();
+
+        static HttpClient Client(TimeSpan connectTimeout)
+        {
+            lock (clients)
+            {
+                HttpClient client;
+                if (!clients.TryGetValue(connectTimeout, out client))
+                {
+                    client = new HttpClient(new SocketsHttpHandler { ConnectTimeout = connectTimeout });
+                    clients[connectTimeout] = client;
+                }
+                return client;
+            }
+        }
+
         public HTTPRequest Send()
         {
-            State = HTTPRequestStates.Queued;
+            State = HTTPRequestStates.Processing;
+            HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(method.ToString().ToUpperInvariant()), uri);
+            string contentType = null;
+            foreach (KeyValuePair<string, string> header in headers)
+            {
+                if (string.Equals(header.Key, "Content-Type", StringComparison.OrdinalIgnoreCase)) contentType = header.Value;
+                else message.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+            if (RawData != null)
+            {
+                message.Content = new ByteArrayContent(RawData);
+                if (contentType != null) message.Content.Headers.TryAddWithoutValidation("Content-Type", contentType);
+            }
+            Engine.requestsInFlight++;
+            Client(ConnectTimeout).SendAsync(message).ContinueWith(Received);
             return this;
+        }
+
+        void Received(Task<HttpResponseMessage> sent)
+        {
+            HTTPResponse response = null;
+            try
+            {
+                response = new HTTPResponse(sent.Result.Content.ReadAsStringAsync().Result);
+            }
+            catch (AggregateException)
+            {
+            }
+            Engine.Post(() =>
+            {
+                Engine.requestsInFlight--;
+                Response = response;
+                State = response == null ? HTTPRequestStates.Error : HTTPRequestStates.Finished;
+                if (callback != null) callback(this, response);
+            });
         }
 
         public object Current

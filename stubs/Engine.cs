@@ -31,6 +31,7 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> keysPressed = new HashSet<KeyCode>();
         static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+        static readonly System.Collections.Concurrent.ConcurrentQueue<Action> posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         static int suspended;
 
         /// <summary>Runs one frame of fixed game time.</summary>
@@ -51,6 +52,8 @@ namespace UnityEngine
                     if (routine != null) StartCoroutine(behaviour, routine);
                 }
             }
+            Action callback;
+            while (posted.TryDequeue(out callback)) Run(callback);
             SendToRunning("Update");
             DG.Tweening.Tween.UpdateAll(DeltaTime);
 
@@ -79,6 +82,32 @@ namespace UnityEngine
                 DestroyNow(obj);
             }
             keysDown.Clear();
+        }
+
+        internal static int requestsInFlight;
+
+        /// <summary>Whether an HTTP request or download is still waiting for its answer.</summary>
+        public static bool NetworkBusy
+        {
+            get { return requestsInFlight > 0; }
+        }
+
+        /// <summary>Runs the action on the frame loop, from any thread, as the next frame begins its Update.</summary>
+        internal static void Post(Action action)
+        {
+            posted.Enqueue(action);
+        }
+
+        static void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         /// <summary>Runs frames until that much game time has passed.</summary>
@@ -116,6 +145,8 @@ namespace UnityEngine
             behaviours.Clear();
             coroutines.Clear();
             destroyQueue.Clear();
+            posted.Clear();
+            requestsInFlight = 0;
             keysDown.Clear();
             keysPressed.Clear();
             DG.Tweening.Tween.UpdateAll(-1f);

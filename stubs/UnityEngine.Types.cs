@@ -764,21 +764,35 @@ namespace UnityEngine
     /// <summary>Downloads its address; a coroutine that yields it waits until it is done.</summary>
     public class WWW : CustomYieldInstruction
     {
-        readonly string address;
+        static readonly System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+
+        bool done;
+        byte[] bytes = new byte[0];
 
         public WWW(string url)
         {
-            address = url;
+            Engine.requestsInFlight++;
+            client.GetByteArrayAsync(url).ContinueWith(download =>
+            {
+                byte[] data = download.IsCompletedSuccessfully ? download.Result : new byte[0];
+                Engine.Post(() =>
+                {
+                    Engine.requestsInFlight--;
+                    bytes = data;
+                    done = true;
+                });
+            });
         }
 
         public override bool keepWaiting
         {
-            get { return false; }
+            get { return !done; }
         }
 
+        /// <summary>A texture of the downloaded image's size.</summary>
         public Texture2D texture
         {
-            get { return new Texture2D(0, 0); }
+            get { return Texture2D.FromImage(bytes); }
         }
     }
 }

@@ -11,6 +11,8 @@ using Xunit;
 /// </summary>
 public abstract class GameTest : IDisposable
 {
+    /// <summary>Where the game finds the publisher's services: by default a loopback port where nothing answers.</summary>
+    protected string server = "http://127.0.0.1:1";
     protected readonly string saveFolder = Path.Combine(Path.GetTempPath(), "story-test-" + Guid.NewGuid().ToString("N"));
     protected Host host;
 
@@ -18,10 +20,10 @@ public abstract class GameTest : IDisposable
     {
         Engine.Reset();
         Application.persistentDataPath = saveFolder;
-        host = new Host();
+        host = new Host(server);
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         Engine.Reset();
         if (Directory.Exists(saveFolder)) Directory.Delete(saveFolder, true);
@@ -32,7 +34,7 @@ public abstract class GameTest : IDisposable
     {
         host.Stop();
         Engine.Reset();
-        host = new Host();
+        host = new Host(server);
         return host.Start();
     }
 

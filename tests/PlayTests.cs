@@ -74,7 +74,7 @@ public class PlayTests : GameTest
         Assert.Empty(Texts("inputChoiceButtonPrefab(Clone)"));
 
         Engine.Reset();
-        host = new Host();
+        host = new Host(server);
         WinChapterOne();
         SendPicture();
         RunUntil(() => Variables().GetHashtable("$contact_sam").GetBool("identified"));
