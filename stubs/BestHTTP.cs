@@ -14,22 +14,16 @@ namespace BestHTTP
     public enum HTTPMethods
     {
         Get,
-        Head,
         Post,
-        Put,
-        Delete
+        Put
     }
 
     public enum HTTPRequestStates
     {
         Initial,
-        Queued,
         Processing,
         Finished,
-        Error,
-        Aborted,
-        ConnectionTimedOut,
-        TimedOut
+        Error
     }
 
     public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
