@@ -36,7 +36,7 @@ public class History {
 	public List<Bubble> bubbles = new List<Bubble>();
 
 	public int index;
-	public string activeContact;
+	public string activeContact = string.Empty;
 	
 	public int currentFrame;
 	public string nextChapter;

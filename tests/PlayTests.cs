@@ -213,6 +213,12 @@ public class PlayTests : GameTest
         Assert.Equal("chapter1", StoryController.instance.GetCurrentStory().Name);
         Assert.False(((ViewMenuStart)ViewController.instance.viewMenuStart).continueButton.gameObject.activeSelf);
         Assert.Equal(StoryStatus.AVAILABLE, GameController.instance.GetCheckPoint("chapter2").status);
+
+        Restart();
+        Do("StoryController.ContinueStory");
+        Assert.Equal("chapter1", StoryController.instance.GetCurrentStory().Name);
+        RunUntil(() => Bubbles().Length == 1);
+        Assert.Equal("Hey, are you still up?", Bubbles()[0]);
     }
 
     [Fact]

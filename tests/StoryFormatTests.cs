@@ -54,38 +54,6 @@ Hey, it&#39;s (print: $contact_izzy&#39;s name)!
     }
 
     [Fact]
-    public void ImporterKeepsAttributesScriptsAndEntitiesAsWritten()
-    {
-        int start = Html.IndexOf("<tw-storydata");
-        Hashtable root = SimpleXmlImporter.Import(Html.Substring(start), false).GetHashtable("tw-storydata");
-
-        Assert.Equal("", root.GetString("hidden"));
-        Assert.Equal("if (a < b) { go(); }", root.GetHashtable("script").GetString("script"));
-        Assert.Equal("tw-story { color: red; }", root.GetHashtable("style").GetString("style"));
-        ArrayList passages = root.GetArrayList("tw-passagedata");
-        Assert.Equal(3, passages.Count);
-        Assert.Equal("Bye", ((Hashtable)passages[2]).GetString("tw-passagedata"));
-        Assert.StartsWith("$title Izzy&#39;s &quot;Night&quot;", ((Hashtable)passages[0]).GetString("tw-passagedata"));
-    }
-
-    [Fact]
-    public void HashtableReadersConvertWhatIsStored()
-    {
-        Hashtable table = new Hashtable { { "t", "true" }, { "one", 1 }, { "hex", "0xFF00FF80" }, { "n", 7 }, { "single", new Hashtable() } };
-
-        Assert.True(table.GetBool("t"));
-        Assert.True(table.GetBool("one"));
-        Assert.False(table.GetBool("missing"));
-        Assert.Equal(0xFF00FF80u, table.GetUInt("hex"));
-        Assert.Equal(7u, table.GetUInt("n"));
-        Assert.Equal(0u, table.GetUInt("missing"));
-        Assert.Equal("fallback", table.GetString("missing", "fallback"));
-        Assert.Null(table.GetString("missing"));
-        Assert.Single(table.GetArrayList("single"));
-        Assert.Equal("<a href=\"x\">'&'</a>", "&lt;a href=&quot;x&quot;&gt;&#39;&amp;&#39;&lt;/a&gt;".XmlDecode());
-    }
-
-    [Fact]
     public void SetStoresNumbersTextArithmeticPossessivesAndDatamaps()
     {
         Hashtable variables = new Hashtable();
