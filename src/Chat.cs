@@ -198,6 +198,7 @@ public class Chat : MonoBehaviour {
 	
 	private void ParsePassage(int index, int currentFrame = 0) {
 		this.currentFrame = currentFrame;
+		bubbleText = string.Empty;
 		ptr = FormatParser.ParsePassageText(story.Passages[index].Text, 0, variables);
 		passageLinkResult = FormatParser.ParsePassageLinks(ptr.text);
 		var stringArray = FormatParser.SplitPassageText(passageLinkResult.text);
@@ -868,6 +869,7 @@ public class Chat : MonoBehaviour {
 				++i;
 			}
 			i = 0;
+			choiceButtons = buttons;
 			foreach (var link in passageLinkResult.links) {
 				var button = buttons[i];
                 yield return StartCoroutine(button.GetComponent<AnimatePreferedValues>().Animate());
@@ -878,7 +880,6 @@ public class Chat : MonoBehaviour {
 				button.GetComponent<BlinkScript>().isAnimating = true;
 				++i;
 			}
-			choiceButtons = buttons;
 		} else {
 			Contacts.instance.Notify(NextContact(), true);
 			inputArea.SetActive(true);
@@ -1091,8 +1092,7 @@ public class Chat : MonoBehaviour {
 			if (victoryProps[1].ToLower().Contains("gamecomplete")) {
 				GameController.instance.CompletedGame();
 				TelemetryController.instance.LogEvent("game_complete");
-				// Hashtable.Add throws if the key already exists.
-				this.variables.Add("gamecomplete", true);
+				this.variables["gamecomplete"] = true;
 				theEndButton.gameObject.SetActive(true);
 				SaveProgress(StoryStatus.COMPLETED);
 				vc.ChangeView(vc.viewCompletedGame);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 using System.Text.RegularExpressions;
@@ -135,13 +136,13 @@ public class ActionEntry : Entry
                 to = actionToks[1];
             }
 
-            // The duration is parsed with Convert.ToSingle, which uses the current culture, so a
+            // The duration is written with a decimal point whatever the device's culture, so a
             // non-numeric value throws.
-            duration = Convert.ToSingle(toks[2]);
+            duration = Convert.ToSingle(toks[2], CultureInfo.InvariantCulture);
         }
         else if (toks.Length == 2)
         {
-            duration = Convert.ToSingle(toks[1]);
+            duration = Convert.ToSingle(toks[1], CultureInfo.InvariantCulture);
         }
 		else
 		{

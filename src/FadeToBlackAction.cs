@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 [System.Serializable]
@@ -13,7 +14,7 @@ public class FadeToBlackAction : ActionEntry {
     text = FormatParser.ParseQuotedString(tag);
     // The second space-separated token is the duration, e.g. "2.5" gives 2.5f. Non-numeric text
     // throws.
-    duration = Convert.ToSingle(tag.Split(new char[] { ' ' })[1]);
+    duration = Convert.ToSingle(tag.Split(new char[] { ' ' })[1], CultureInfo.InvariantCulture);
   }
 
   public override string ToString() {

@@ -169,7 +169,7 @@ public class FormatParser
 
     var = Regex.Replace(var, @"[\n\r\s]*", string.Empty);
 
-    var value = GetVariableValue(var, variables);
+    var value = GetVariableValue(var, variables) ?? string.Empty;
 
     float number = 0;
 
@@ -363,7 +363,7 @@ public class FormatParser
         // count leaves the last key without a value.
         for (int i = 0; i < args.Length; i += 2)
         {
-          table.Add(Regex.Replace(args[i], @"""|&quot;", string.Empty).Trim(), GetVariableValue(args[i + 1], variables));
+          table.Add(Regex.Replace(args[i], @"""|&quot;", string.Empty).Trim(), i + 1 < args.Length ? GetVariableValue(args[i + 1], variables) : null);
         }
 
         return new KeyValuePair<string, object>(var_name, table);
@@ -387,7 +387,7 @@ public class FormatParser
         // 2", which gives 6.
         if (value.Contains("it"))
         {
-          value = value.Replace("it", GetVariableValue(var_name, variables).ToString());
+          value = Regex.Replace(value, @"\bit\b", GetVariableValue(var_name, variables).ToString());
         }
         string[] args = value.Split(new char[] { '*' });
         float ans = System.Convert.ToSingle(GetVariableValue(args[0], variables)) * System.Convert.ToSingle(GetVariableValue(args[1], variables));
@@ -398,7 +398,7 @@ public class FormatParser
       {
         if (value.Contains("it"))
         {
-          value = value.Replace("it", GetVariableValue(var_name, variables).ToString());
+          value = Regex.Replace(value, @"\bit\b", GetVariableValue(var_name, variables).ToString());
         }
         string[] args = value.Split(new char[] { '/' });
         float ans = System.Convert.ToSingle(GetVariableValue(args[0], variables)) / System.Convert.ToSingle(GetVariableValue(args[1], variables));
@@ -411,7 +411,7 @@ public class FormatParser
       {
         if (value.Contains("it"))
         {
-          value = value.Replace("it", GetVariableValue(var_name, variables).ToString());
+          value = Regex.Replace(value, @"\bit\b", GetVariableValue(var_name, variables).ToString());
         }
         string[] args = value.Split(new char[] { '+' });
         int ans = System.Convert.ToInt32(GetVariableValue(args[0], variables)) + System.Convert.ToInt32(GetVariableValue(args[1], variables));
@@ -422,7 +422,7 @@ public class FormatParser
       {
         if (value.Contains("it"))
         {
-          value = value.Replace("it", GetVariableValue(var_name, variables).ToString());
+          value = Regex.Replace(value, @"\bit\b", GetVariableValue(var_name, variables).ToString());
         }
         string[] args = value.Split(new char[] { '-' });
         int ans = System.Convert.ToInt32(GetVariableValue(args[0], variables)) - System.Convert.ToInt32(GetVariableValue(args[1], variables));
@@ -637,7 +637,7 @@ public class FormatParser
 
     if (isNot)
     {
-      conditional = Regex.Replace(conditional, @"!|^(not) | not ", string.Empty);
+      conditional = Regex.Replace(conditional, @"!|^(not) | not ", " ");
     }
 
     // The first operator found decides the comparison, so a ">" in the left operand would be taken
@@ -788,7 +788,7 @@ public class FormatParser
       return resultInt;
     }
 
-    if (float.TryParse(var, out resultFloat))
+    if (float.TryParse(var, NumberStyles.Float, CultureInfo.InvariantCulture, out resultFloat))
     {
       return resultFloat;
     }
@@ -900,7 +900,7 @@ public class FormatParser
     }
 
     // No tags were found to the end of this string, or there was something after the last []
-    if (lastIndex < text.Length - 1)
+    if (lastIndex < text.Length)
     {
       string end = text.Substring(lastIndex, text.Length - lastIndex).Trim(charsToTrim);
       if (!string.IsNullOrEmpty(end) && end.Trim().Length > 0)
@@ -925,10 +925,10 @@ public class FormatParser
   public static string ParseInlineImage(string text, int index)
   {
     // This turns "(inline: smile)" into <sprite="emoji" name="emoji_smile">, with spaces dropped.
-    string emoji = text.Substring(index, text.IndexOf(")") + 1 - index).Replace(" ", string.Empty)
+    string emoji = text.Substring(index, text.IndexOf(")", index) + 1 - index).Replace(" ", string.Empty)
       .Replace("(inline:", "<sprite=\"emoji\" name=\"emoji_")
       .Replace(")", "\">");
-    text = text.Remove(index, text.IndexOf(")") + 1 - index);
+    text = text.Remove(index, text.IndexOf(")", index) + 1 - index);
     text = text.Insert(index, emoji);
     return text;
   }

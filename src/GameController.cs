@@ -141,8 +141,12 @@ public class GameController : MonoBehaviour {
 
 		BinaryFormatter bf = new BinaryFormatter();
 		FileStream file = File.Open(Application.persistentDataPath + savePath, FileMode.Open);
-		GameData data = (GameData)bf.Deserialize(file);
-		file.Close();
+		GameData data;
+		try {
+			data = (GameData)bf.Deserialize(file);
+		} finally {
+			file.Close();
+		}
 
 		currentStoryName = data.currentStory;
 		ownedStories = data.ownedStories;

@@ -25,6 +25,8 @@ public class InputTextReveal : MonoBehaviour
     private bool skip;
     private bool tempPaused;
     private bool isRevealRunning;
+    private Coroutine revealRoutine;
+    private Coroutine caretRoutine;
 
     private SoundController soundController;
     public string typingSoundFilename = "sfx_typing_01";
@@ -76,15 +78,15 @@ public class InputTextReveal : MonoBehaviour
         // Instant speed shows the text at once, with no caret blinking and no typing sound.
         if (Chat.instance.isInstantSpeed)
         {
-            textField.text = text;
+            textField.text = oldText;
             yield break;
         }
 
-        StopCoroutine(Reveal(tripleDots));
-        yield return StartCoroutine(Reveal(tripleDots));
+        if (revealRoutine != null) StopCoroutine(revealRoutine);
+        if (caretRoutine != null) StopCoroutine(caretRoutine);
+        yield return revealRoutine = StartCoroutine(Reveal(tripleDots));
 
-        StopCoroutine(ToggleCaret());
-        if (toggleCaret) StartCoroutine(ToggleCaret());
+        if (toggleCaret) caretRoutine = StartCoroutine(ToggleCaret());
     }
 
     IEnumerator Reveal(bool useTripleDots)
@@ -99,7 +101,7 @@ public class InputTextReveal : MonoBehaviour
             {
                 isRevealRunning = false;
                 skipPanel.gameObject.SetActive(false);
-                yield return false;
+                yield break;
             }
 
             // Keeps counter from running past the text; when oldText is empty it is left as is,
@@ -109,7 +111,7 @@ public class InputTextReveal : MonoBehaviour
             var characters = oldText.Substring(0, counter);
 
             // A space after a closing quote makes the word pause below apply there too.
-            if (characters.EndsWith("’")) characters += " ";
+            if (characters.EndsWith("’") && counter < oldText.Length) characters += " ";
 
             textField.text = characters;
             textField.text += caret;

@@ -35,9 +35,10 @@ public class PassageLink {
         var requirementRegex = Regex.Match(name, ":[\\s]*[&(&amp;)]");
         if(requirementRegex.Success) {
             var nameIndex = requirementRegex.Index + 1;
-            // The condition is kept after the colon with "&" turned into "$". The name is not
-            // shortened, so it still contains the condition.
+            // The condition is kept after the colon with "&" turned into "$", and the name is what
+            // comes before the colon.
             requirement = name.Substring(nameIndex, name.Length - nameIndex).Replace("&", "$").Trim();
+            name = name.Substring(0, requirementRegex.Index).Trim();
         }
 
         text = text.Replace("&#39;", "'");

@@ -273,6 +273,17 @@ public class BehaviourTests : GameTest
         RunUntil(() => !reveal.skipPanel.activeSelf, 4f);
         Assert.Equal(message, Texts("tmpPrefab(Clone)").Last());
 
+        Chat.instance.StartCoroutine(reveal.StartReveal("Say ‘hi’", true, true, false));
+        reveal.Skip();
+        RunUntil(() => !reveal.skipPanel.activeSelf, 4f);
+        Chat.instance.StartCoroutine(reveal.StartReveal("Say ‘hi’ again", false, true, false));
+        reveal.Skip();
+        RunUntil(() => !reveal.skipPanel.activeSelf, 4f);
+        Assert.InRange(Watch(() => Texts("tmpPrefab(Clone)").Last(), 2f).Count, 4, 5);
+        Chat.instance.isInstantSpeed = true;
+        Chat.instance.StartCoroutine(reveal.StartReveal("Look [img street]", true, false, false));
+        Assert.Equal(new[] { "Look ", "[img street]" }, Texts("tmpPrefab(Clone)").TakeLast(2));
+
         LoadingScreenController loading = LoadingScreenController.instance;
         loading.Show("Loading test");
         Assert.Equal((true, 1f, "Loading test"), (loading.loadingScreen.activeSelf, loading.loadingScreen.GetComponent<CanvasGroup>().alpha, loading.titleText.text));

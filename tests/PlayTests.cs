@@ -64,7 +64,8 @@ public class PlayTests : GameTest
         RunUntil(() => Clickable("tapToTypeButton"));
         Do("click tapToTypeButton");
         RunUntil(() => Texts("inputChoiceButtonPrefab(Clone)").Length == 2 && Texts("inputChoiceButtonPrefab(Clone)").All(t => t != ""));
-        Assert.Equal(new[] { "Go and look", "Tell her to stay inside" }, Texts("inputChoiceButtonPrefab(Clone)"));
+        Assert.Equal("Let me think...", Texts("tmpPrefab(Clone)").Last());
+        Assert.Equal(new[] { "...Go and look", "...Tell her to stay inside" }, Texts("inputChoiceButtonPrefab(Clone)"));
         Assert.False(Clickable("makeChoiceButton"));
 
         Do("click inputChoiceButtonPrefab(Clone) 2");
@@ -207,6 +208,9 @@ public class PlayTests : GameTest
         Assert.True(GameController.instance.HasCompleted());
         Assert.True(Chat.instance.theEndButton.gameObject.activeSelf);
         Assert.Equal(StoryStatus.COMPLETED, GameController.instance.GetCheckPoint("chapter2").status);
+        Do("ViewController.ChangeView viewChat");
+        Do("click victoryButton");
+        Assert.True(ViewController.instance.IsInView(ViewController.instance.viewCompletedGame));
 
         Do("GameController.ResetGame");
         Assert.True(ViewController.instance.IsInView(ViewController.instance.viewMenuStart));

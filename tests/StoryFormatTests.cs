@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using OrbCreationExtensions;
 using Xunit;
 
@@ -59,7 +60,7 @@ Hey, it&#39;s (print: $contact_izzy&#39;s name)!
         Hashtable variables = new Hashtable();
         string text = FormatParser.ParsePassageText(
             "(set: $n to 3)(set: $n to it * 2)(set: $m to $n - 1)(set: $s to &quot;hi&quot;)(set: $bag&#39;s gold to 5)" +
-            "(set: $c to 0xFF0000FF)(set: $d to (datamap: &quot;a&quot;, 1, &quot;b&quot;, &quot;two&quot;))left", 0, variables).text;
+            "(set: $c to 0xFF0000FF)(set: $d to (datamap: &quot;a&quot;, 1, &quot;b&quot;, &quot;two&quot;))(set: $hits to 1)(set: $hits to $hits + 1)left", 0, variables).text;
 
         Assert.Equal("left", text);
         Assert.Equal(6f, variables["$n"]);
@@ -69,13 +70,14 @@ Hey, it&#39;s (print: $contact_izzy&#39;s name)!
         Assert.Equal(0xFF0000FFu, variables["$c"]);
         Assert.Equal(1, variables.GetHashtable("$d")["a"]);
         Assert.Equal("two", variables.GetHashtable("$d")["b"]);
+        Assert.Equal(2, variables["$hits"]);
     }
 
     [Fact]
     public void PutAppendsPrintFloorsAndCommentsGo()
     {
-        Hashtable variables = new Hashtable { { "$f", 2.7f }, { "$s", "Izzy" } };
-        string text = FormatParser.ParsePassageText("(put: &quot;key&quot; into $items)(put: 4 into $items)<!-- note -->(print: $f) and (print: $s)", 0, variables).text;
+        Hashtable variables = new Hashtable { { "$f", 2.7f }, { "$s", "Izzy" }, { "$d", new Hashtable() } };
+        string text = FormatParser.ParsePassageText("(put: &quot;key&quot; into $items)(put: 4 into $items)<!-- note -->(print: $f) and (print: $s)(print: $d&#39;s none)", 0, variables).text;
 
         Assert.Equal(new ArrayList { "key", 4 }, variables["$items"]);
         Assert.Equal("2 and Izzy", text);
@@ -102,6 +104,7 @@ Hey, it&#39;s (print: $contact_izzy&#39;s name)!
         Assert.True(FormatParser.EvaluateConditional("$a &gt; 2", variables));
         Assert.False(FormatParser.EvaluateConditional("$a < 2", variables));
         Assert.False(FormatParser.EvaluateConditional("!$flag", variables));
+        Assert.False(FormatParser.EvaluateConditional("$a is not 3", variables));
         Assert.True(FormatParser.EvaluateConditional("$a is 1 or $flag", variables));
         Assert.True(FormatParser.EvaluateConditional("$map contains &quot;k&quot;", variables));
         Assert.Equal("deep", FormatParser.ParsePassageText("(if: $a is 3)[(if: $flag)[deep](else:)[no]]", 0, variables).text);
@@ -110,11 +113,12 @@ Hey, it&#39;s (print: $contact_izzy&#39;s name)!
     [Fact]
     public void LinksComeInBothFormsAndAPassageWithoutGoesToGameOver()
     {
-        PassageLinksResult result = FormatParser.ParsePassageLinks("text [[Go on|next]] [[Stay->here]] [[loop]]");
+        PassageLinksResult result = FormatParser.ParsePassageLinks("text [[Go on|next]] [[Stay->here]] [[loop]] [[Hide|cellar: &dark]]");
 
-        Assert.Equal("text   ", result.text);
-        Assert.Equal(new[] { "next", "here", "loop" }, result.links.ConvertAll(l => l.Name));
-        Assert.Equal(new[] { "Go on", "Stay", "loop" }, result.links.ConvertAll(l => l.Text));
+        Assert.Equal("text    ", result.text);
+        Assert.Equal(new[] { "next", "here", "loop", "cellar" }, result.links.ConvertAll(l => l.Name));
+        Assert.Equal(new[] { "Go on", "Stay", "loop", "Hide" }, result.links.ConvertAll(l => l.Text));
+        Assert.Equal("$dark", result.links[3].Requirement);
         Assert.Equal("gameover", Assert.Single(FormatParser.ParsePassageLinks("no links").links).Name);
     }
 
@@ -131,6 +135,7 @@ Hey, it&#39;s (print: $contact_izzy&#39;s name)!
     {
         Assert.Equal("<i>a</i> <b>b</b> <b>c</b> x<sup>2</sup> it’s",
             FormatParser.ReplaceStyleTags("//a// ''b'' &#39;&#39;c&#39;&#39; x^^2^^ it&#39;s"));
+        Assert.Equal("Hi (you) <sprite=\"emoji\" name=\"emoji_smile\">", FormatParser.ParsePassageText("Hi (you) (inline: smile)", 0, new Hashtable()).text);
     }
 
     [Fact]
@@ -155,13 +160,18 @@ Hey, it&#39;s (print: $contact_izzy&#39;s name)!
         Assert.Equal(("izzy", "you", "7:23 pm", false), (theirs.sender, theirs.to, theirs.time, theirs.voice));
         Assert.Equal(("you", "izzy", "11:05 am", true, "izzy"), (yours.sender, yours.to, yours.time, yours.voice, yours.Contact()));
 
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        (comma.NumberFormat.NumberDecimalSeparator, comma.NumberFormat.NumberGroupSeparator) = (",", ".");
+        CultureInfo.CurrentCulture = comma;
         ActionEntry write = new ActionEntry(ActionType.WRITE, "[write izzy_group1 1.5]");
+        FadeToBlackAction fade = new FadeToBlackAction(ActionType.FADE_TO_BLACK, "[fadetoblack 2.5 &quot;Later&quot;]");
+        CultureInfo.CurrentCulture = culture;
         Assert.Equal(("izzy", "group1", 1.5f), (write.sender, write.to, write.duration));
         Assert.Equal(2f, new ActionEntry(ActionType.PAUSE, "[pause 2]").duration);
 
         TimeAction time = new TimeAction(ActionType.TIME, "[time izzy 9:15pm]");
         Assert.Equal(("izzy", "9:15pm"), (time.contact, time.time));
-        FadeToBlackAction fade = new FadeToBlackAction(ActionType.FADE_TO_BLACK, "[fadetoblack 2.5 &quot;Later&quot;]");
         Assert.Equal(("Later", 2.5f), (fade.text, fade.duration));
         Assert.Equal("bob", new IndentifyAction(ActionType.IDENTIFY, "[identify bob]").contact);
         Assert.Equal("TeleNet", new ISPAction(ActionType.ISP, "[isp \"TeleNet\"]").isp);
