@@ -41,6 +41,7 @@ public class CameraRollController : MonoBehaviour {
 		foreach (GameObject child in children) {
 			Destroy(child);
 		}
+		children.Clear();
 
 		foreach (Sprite currSprite in sprites) {
 			GameObject newImage = Instantiate(imagePrefab);

@@ -31,6 +31,7 @@ public class FullScreenImageController : MonoBehaviour {
 
 	public void Show(Sprite sprite) {
 		image.sprite = Sprite.Create(sprite.texture, sprite.rect, sprite.pivot);
+		image.sprite.name = sprite.name;
 
 		fullscreenImagePanel.SetActive(true);
 
@@ -83,7 +84,7 @@ public class FullScreenImageController : MonoBehaviour {
 
 	public void TakeScreenshotAndShare() {
 		TelemetryParameters telemetryParameters = new TelemetryParameters();
-		telemetryParameters.Add("image_id", image.name);
+		telemetryParameters.Add("image_id", image.sprite.name);
 		TelemetryController.instance.LogEvent("share_or_save_tapped", telemetryParameters);
 
 		StartCoroutine(PrepareScreenshot());

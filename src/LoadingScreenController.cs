@@ -10,6 +10,7 @@ public class LoadingScreenController : MonoBehaviour {
 	public TextMeshProUGUI titleText;
 	
 	CanvasGroup canvasGroup;
+	Coroutine fadeOut;
 
 	void Awake() {
 		if (instance == null) {
@@ -26,14 +27,15 @@ public class LoadingScreenController : MonoBehaviour {
 	}
 
 	public void Show(string title = "Loading...") {
+		if (fadeOut != null) StopCoroutine(fadeOut);
 		loadingScreen.SetActive(true);
 		canvasGroup.alpha = 1;
 		titleText.text = title;
 	}
 
 	public void Hide() {
-		StopCoroutine(FadeOut());
-		StartCoroutine(FadeOut());
+		if (fadeOut != null) StopCoroutine(fadeOut);
+		fadeOut = StartCoroutine(FadeOut());
 	}
 
 	IEnumerator FadeOut() {

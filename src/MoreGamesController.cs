@@ -52,6 +52,7 @@ public class MoreGamesController : MonoBehaviour
             WWW www = new WWW(entry.GetField("imageurl").str);
             yield return www;
             entrySprites[entry.GetField("title").str] = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
+            www.Dispose();
         }
         Render();
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
@@ -292,7 +293,7 @@ public class Pops : MonoBehaviour
         }
 
         JSONObject eventData = new JSONObject();
-		eventData.AddField("timestamp", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ"));
+		eventData.AddField("timestamp", DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture));
 		eventData.AddField("event", eventName);
 		eventData.AddField("key_values", key_values);
 
@@ -629,7 +630,7 @@ public class PopsHTTP
 		string result;
 		responseObj.GetField(out result, "result", string.Empty);
 
-		if (result == "Failure")
+		if (result == "Failure" || !response.IsSuccess)
 		{
 			Debug.Log("Failed request.");
 			Debug.Log(responseObj);

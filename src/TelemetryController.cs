@@ -17,10 +17,9 @@ public class TelemetryController : MonoBehaviour
         else if (instance != this)
         {
             Destroy(this);
+            return;
         }
 
-        // This also runs on a duplicate, because Destroy does not stop the method. init is then
-        // called again with that instance's key.
         Amplitude amplitude = Amplitude.Instance;
         amplitude.logging = true;
 

@@ -20,7 +20,7 @@ public class TouchTilt : MonoBehaviour
 
         if (Input.touchCount > 0)
         {
-            var touch = Input.GetTouch(0);
+            var touch = Input.GetTouch(Input.touchCount - 1);
             if (touch.phase == TouchPhase.Began)
             {
                 var position = Input.GetTouch(Input.touchCount - 1).position;

@@ -112,13 +112,13 @@ public class ViewController : MonoBehaviour
             View viewToPopulate =
                 previousViews[previousViews.Count - 1];
 
-            previousViews.Remove(viewToPopulate);
+            previousViews.RemoveAt(previousViews.Count - 1);
 
             ChangeView(viewToPopulate);
 
             viewToPopulate = previousViews[previousViews.Count - 1];
 
-            previousViews.Remove(viewToPopulate);
+            previousViews.RemoveAt(previousViews.Count - 1);
         }
     }
 

@@ -32,10 +32,14 @@ namespace BestHTTP
     {
         readonly string text;
 
-        internal HTTPResponse(string text)
+        internal HTTPResponse(string text, bool isSuccess)
         {
             this.text = text;
+            IsSuccess = isSuccess;
         }
+
+        /// <summary>Whether the server answered with a 2xx status.</summary>
+        public bool IsSuccess { get; }
 
         public string DataAsText
         {
@@ -113,7 +117,7 @@ namespace BestHTTP
             HTTPResponse response = null;
             try
             {
-                response = new HTTPResponse(sent.Result.Content.ReadAsStringAsync().Result);
+                response = new HTTPResponse(sent.Result.Content.ReadAsStringAsync().Result, sent.Result.IsSuccessStatusCode);
             }
             catch (AggregateException)
             {

@@ -771,6 +771,12 @@ namespace UnityEngine
             get { return !done; }
         }
 
+        /// <summary>Lets go of the downloaded data.</summary>
+        public void Dispose()
+        {
+            bytes = new byte[0];
+        }
+
         /// <summary>A texture of the downloaded image's size.</summary>
         public Texture2D texture
         {

@@ -290,7 +290,11 @@ public class BehaviourTests : GameTest
         loading.Hide();
         Engine.Run(0.5f);
         Assert.InRange(loading.loadingScreen.GetComponent<CanvasGroup>().alpha, 0.4f, 0.6f);
-        Engine.Run(0.55f);
+        loading.Show("Loading again");
+        Engine.Run(1f);
+        Assert.Equal((true, 1f), (loading.loadingScreen.activeSelf, loading.loadingScreen.GetComponent<CanvasGroup>().alpha));
+        loading.Hide();
+        Engine.Run(1.05f);
         Assert.False(loading.loadingScreen.activeSelf);
     }
 }

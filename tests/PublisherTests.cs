@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text.Json.Nodes;
 using System.Threading;
 using UnityEngine;
@@ -148,13 +150,20 @@ public class PublisherTests : GameTest
         Assert.Contains("[Flurry] chapter_start chapter_id=chapter1, first_party=GooglePlay, is_trial=False, timezone_client=", logged);
         Assert.Contains("[Amplitude] chapter_start chapter_id=chapter1, first_party=GooglePlay", logged);
 
+        string zone = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+        TimeZoneInfo.ClearCachedData();
         Pops.instance.PostTelemetry("chapter_start", parameters);
+        Environment.SetEnvironmentVariable("TZ", zone);
+        TimeZoneInfo.ClearCachedData();
         WaitFor(() => publisher.Telemetry.Count == 1);
         JsonNode post = publisher.Telemetry[0];
         Assert.Equal(("android", GameController.instance.GetInstallId(), Pops.DEFAULT_USER_ID),
             (post["meta"]["universe"].GetValue<string>(), post["meta"]["user_id"].GetValue<string>(), post["meta"]["paradox_account_id"].GetValue<string>()));
         Assert.Equal("chapter_start", post["data"][0]["event"].GetValue<string>());
         Assert.Equal("chapter1", post["data"][0]["key_values"][0]["chapter_id"].GetValue<string>());
+        DateTime stamp = DateTime.ParseExact(post["data"][0]["timestamp"].GetValue<string>(), "yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
+        Assert.InRange((DateTime.UtcNow - stamp).TotalMinutes, -1, 1);
 
         string focus = Printed(() =>
         {
@@ -179,5 +188,20 @@ public class PublisherTests : GameTest
         Assert.False(succeeded);
         Assert.Equal("offline", Result(answer));
         Assert.Equal(0, MoreGamesController.instance.entries.transform.childCount);
+
+        using HttpListener unavailable = new HttpListener();
+        unavailable.Prefixes.Add(server);
+        unavailable.Start();
+        System.Threading.Tasks.Task.Run(() =>
+        {
+            while (true)
+            {
+                HttpListenerContext context = unavailable.GetContext();
+                context.Response.StatusCode = 503;
+                context.Response.Close();
+            }
+        });
+        Assert.False(LogIn());
+        Assert.False(Pops.instance.IsLoggedIn());
     }
 }

@@ -126,7 +126,7 @@ public class ScreensTests : GameTest
         Assert.Equal("toggle", animator.triggers.Last());
 
         string printed = Printed(() => Do("FullScreenImageController.TakeScreenshotAndShare"));
-        Assert.Contains("share_or_save_tapped image_id=image", printed);
+        Assert.Contains("share_or_save_tapped image_id=" + full.image.sprite.name + ",", printed);
         Assert.Contains("[share sheet] image", printed);
     }
 
@@ -170,6 +170,11 @@ public class ScreensTests : GameTest
         Do("ViewController.OnBack");
         Assert.True(InView(views.viewOptions));
         Assert.Equal(100f, views.viewCredits.GetComponent<RectTransform>().anchoredPosition.x);
+        Do("ViewController.ChangeView viewMenuStart");
+        Do("ViewController.ChangeView viewCredits");
+        Do("ViewController.OnBack");
+        Do("ViewController.OnBack");
+        Assert.True(InView(views.viewOptions));
         Do("key Escape");
         Assert.True(InView(views.viewMenuStart));
         Do("key Escape");
