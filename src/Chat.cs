@@ -75,7 +75,7 @@ public class Chat : MonoBehaviour {
 	private Story story;
 	private History history;
 	private Hashtable variables;
-	private PassageTextResult ptr;
+	private PassageTextResult passageTextResult;
 	private float currentFontSize;
 	
 	//Story state
@@ -199,8 +199,8 @@ public class Chat : MonoBehaviour {
 	private void ParsePassage(int index, int currentFrame = 0) {
 		this.currentFrame = currentFrame;
 		bubbleText = string.Empty;
-		ptr = FormatParser.ParsePassageText(story.Passages[index].Text, 0, variables);
-		passageLinkResult = FormatParser.ParsePassageLinks(ptr.text);
+		passageTextResult = FormatParser.ParsePassageText(story.Passages[index].Text, 0, variables);
+		passageLinkResult = FormatParser.ParsePassageLinks(passageTextResult.text);
 		var stringArray = FormatParser.SplitPassageText(passageLinkResult.text);
 		timeline = CreateTimeline(stringArray, passageLinkResult);
 		PlayTimeline();
@@ -921,12 +921,12 @@ public class Chat : MonoBehaviour {
 		GameObject fullImagePrefabInstance = Instantiate(fullImagePrefab);
 		Image image = fullImagePrefabInstance.GetComponentInChildren<Image>();
 		
-		string formattedString = FormatParser.ParseImageNameFromTag(sendBubble.message, "[image");
+		string imageName = FormatParser.ParseImageNameFromTag(sendBubble.message, "[image");
 
-		Debug.Log(formattedString);
+		Debug.Log(imageName);
 
 		ResourceController rc = ResourceController.instance;
-		Sprite cameraRollSprite = rc.LoadMultipleSprite(formattedString, "camera_roll"); 
+		Sprite cameraRollSprite = rc.LoadMultipleSprite(imageName, "camera_roll"); 
 		// A new sprite is made from the camera roll sprite's texture region, so the full view
 		// shows the same art.
 		image.sprite = Sprite.Create(cameraRollSprite.texture, cameraRollSprite.rect,cameraRollSprite.pivot);
@@ -1107,7 +1107,7 @@ public class Chat : MonoBehaviour {
 			// This needs at least one recorded passage link; that passage is reported as where the
 			// player died.
 			var lastPassageLink = history.passageLinks[history.passageLinks.Count-1];
-			var passage = story.GetPassagyByName(lastPassageLink.Name);
+			var passage = story.GetPassageByName(lastPassageLink.Name);
 			TelemetryParameters parameters = new TelemetryParameters();
 			parameters.Add("passage_id", passage.Name);
 			parameters.Add("chapter_id", story.Name);
@@ -1117,8 +1117,8 @@ public class Chat : MonoBehaviour {
 			vc.ChangeView(vc.viewGameoverScreen);
 		} else {
 			Debug.Log("Clicked passage: " + name);
-			var go = story.GetPassagyByName(name);
-			if (go == null) {
+			var passage = story.GetPassageByName(name);
+			if (passage == null) {
 				Debug.Log("Bad passage link!");	
 				return;
 			}
@@ -1127,7 +1127,7 @@ public class Chat : MonoBehaviour {
 			if (history.passageLinks.Count > 0) {
 				previousPassageLink = history.passageLinks[history.passageLinks.Count-1];
 				// Failstate deaths are logged only when a previous link exists.
-				if (go.Name.ToLower().Contains("failstate")) {
+				if (passage.Name.ToLower().Contains("failstate")) {
 					var fparameters = new TelemetryParameters();
 					fparameters.Add("passage_id", name);
 					fparameters.Add("previous_passage_id", previousPassageLink != null ? previousPassageLink.Name : string.Empty);
@@ -1145,7 +1145,7 @@ public class Chat : MonoBehaviour {
 			history.passageLinks.Add(link);
 			// PID counts from 1 while Passages is indexed from 0. The new passage starts at frame
 			// 0.
-			ParsePassage(go.PID -1);
+			ParsePassage(passage.PID -1);
 		}
 	}
 

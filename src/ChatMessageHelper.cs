@@ -50,11 +50,11 @@ public class ChatMessageHelper: MonoBehaviour {
         tmp.GetComponent<TextMeshProUGUI>().text = text;
     }
 
-    private void AddImage(string t, string matchValue) {
+    private void AddImage(string tag, string matchValue) {
         GameObject obj = Instantiate(imagePrefab);
         ImageFullscreenHelper helper = obj.GetComponent<ImageFullscreenHelper>();
 
-        var imageName = FormatParser.ParseImageNameFromTag(t, matchValue);
+        var imageName = FormatParser.ParseImageNameFromTag(tag, matchValue);
         Debug.Log(imageName);
         var resource = ResourceController.instance;
         var sprite = ResourceController.instance.LoadMultipleSprite(imageName, "camera_roll");

@@ -330,10 +330,10 @@ public class FormatParser
       string var_name = var.Substring(0, match.Index).Trim();
       string value = var.Substring(match.Index + match.Value.Length, var.Length - match.Index - match.Value.Length).Trim();
 
-      int index = value.IndexOf("+");
-      int index2 = value.IndexOf("-");
-      int index3 = value.IndexOf("*");
-      int index4 = value.IndexOf("/");
+      int index_plus = value.IndexOf("+");
+      int index_minus = value.IndexOf("-");
+      int index_times = value.IndexOf("*");
+      int index_divide = value.IndexOf("/");
       int index_random = value.IndexOf("(random:");
       int index_dataMap = value.IndexOf("(datamap:");
       int index_var = value.IndexOf("$");
@@ -381,7 +381,7 @@ public class FormatParser
 
       // Only one operator is applied, split into exactly two operands. "*" and "/" are tried
       // before "+" and "-", and their results are floats.
-      if (index3 > -1)
+      if (index_times > -1)
       {
         // "it" stands for the variable's current value. "$x to it * 2" with $x = 3 becomes "3 *
         // 2", which gives 6.
@@ -394,7 +394,7 @@ public class FormatParser
         return new KeyValuePair<string, object>(var_name, ans);
       }
 
-      if (index4 > -1)
+      if (index_divide > -1)
       {
         if (value.Contains("it"))
         {
@@ -407,7 +407,7 @@ public class FormatParser
 
       // "+" and "-" produce ints through Convert.ToInt32, so float operands are rounded before
       // adding.
-      if (index > -1)
+      if (index_plus > -1)
       {
         if (value.Contains("it"))
         {
@@ -418,7 +418,7 @@ public class FormatParser
         return new KeyValuePair<string, object>(var_name, ans);
       }
 
-      if (index2 > -1)
+      if (index_minus > -1)
       {
         if (value.Contains("it"))
         {
@@ -496,11 +496,11 @@ public class FormatParser
     bool isTrue = EvaluateConditional(var, variables);
 
     // The hook body starts at the first "[" after the condition's ")".
-    int startIndent = text.IndexOf("[", endIndex);
+    int hookStart = text.IndexOf("[", endIndex);
 
     if (isTrue)
     {
-      return text.Substring(startIndent + 1, FindTagEndIndex(text, endIndex) - startIndent - 1);
+      return text.Substring(hookStart + 1, FindTagEndIndex(text, endIndex) - hookStart - 1);
     }
 
     // A false condition moves on to the next (elseif:/(else: and evaluates it recursively. For
@@ -1018,24 +1018,24 @@ public class FormatParser
   /// </summary>
   public static int FindTagEndIndex(string text, int index)
   {
-    string t = text.Substring(index, text.Length - index);
+    string rest = text.Substring(index, text.Length - index);
     // Match find the end index of the close tag
-    var matches = Regex.Matches(t, @"\[|\]");
+    var matches = Regex.Matches(rest, @"\[|\]");
 
     int endIndex = text.IndexOf("]", index);
 
-    int whitespace = 0;
+    int depth = 0;
 
     foreach (Match item in matches)
     {
       if (item.Value == "[")
       {
-        whitespace++;
+        depth++;
       }
       else if (item.Value == "]")
       {
-        whitespace--;
-        if (whitespace == 0)
+        depth--;
+        if (depth == 0)
         {
           endIndex = index + item.Index;
           break;

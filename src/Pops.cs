@@ -116,12 +116,12 @@ public class Pops : MonoBehaviour
 
         string hashedPassword = Sha256_hash(password + this.salt);
         string address = routes[Route.LOGIN];
-        string headers = GetHawkAuthData(email, hashedPassword);
+        string authorization = GetHawkAuthData(email, hashedPassword);
 
-        Dictionary<string, string> headers2 = new Dictionary<string, string>();
-        headers2.Add("Authorization", headers);
+        Dictionary<string, string> headers = new Dictionary<string, string>();
+        headers.Add("Authorization", authorization);
 
-		PopsHTTP.PUT(address, headers2,
+		PopsHTTP.PUT(address, headers,
 			response => {
 			    session = response.GetField("session");
 				SaveSession();
@@ -147,21 +147,21 @@ public class Pops : MonoBehaviour
 	{
         if (session != null)
         {
-            string headers = GetSessionAuthData();
+            string authorization = GetSessionAuthData();
 
-            Dictionary<string, string> headers2 = new Dictionary<string, string>();
-            headers2.Add("Authorization", headers);
-            PopsHTTP.GET(routes[Route.AUTH], headers2, successCallback, failCallback);
+            Dictionary<string, string> headers = new Dictionary<string, string>();
+            headers.Add("Authorization", authorization);
+            PopsHTTP.GET(routes[Route.AUTH], headers, successCallback, failCallback);
         }
         else if (File.Exists(Application.persistentDataPath + sessionPath))
         {
             LoadSession();
 
-            string headers = GetSessionAuthData();
+            string authorization = GetSessionAuthData();
 
-            Dictionary<string, string> headers2 = new Dictionary<string, string>();
-            headers2.Add("Authorization", headers);
-            PopsHTTP.GET(routes[Route.AUTH], headers2, successCallback, failCallback);
+            Dictionary<string, string> headers = new Dictionary<string, string>();
+            headers.Add("Authorization", authorization);
+            PopsHTTP.GET(routes[Route.AUTH], headers, successCallback, failCallback);
         }
         else { 
             JSONObject onFail = new JSONObject();
@@ -184,11 +184,11 @@ public class Pops : MonoBehaviour
             return;
         }
 
-        string headers = GetSessionAuthData();
+        string authorization = GetSessionAuthData();
 
-        Dictionary<string, string> headers2 = new Dictionary<string, string>();
-        headers2.Add("Authorization", headers);
-        PopsHTTP.GET(routes[Route.GET_INVENTORY], headers2, successCallback, failCallback);
+        Dictionary<string, string> headers = new Dictionary<string, string>();
+        headers.Add("Authorization", authorization);
+        PopsHTTP.GET(routes[Route.GET_INVENTORY], headers, successCallback, failCallback);
 	}
 
 	//------------------------------------------------------------------------
@@ -204,12 +204,12 @@ public class Pops : MonoBehaviour
 			return;
 		}
 
-		string headers = GetSessionAuthData();
+		string authorization = GetSessionAuthData();
 
-		Dictionary<string, string> headers2 = new Dictionary<string, string>();
-		headers2.Add("Authorization", headers);
+		Dictionary<string, string> headers = new Dictionary<string, string>();
+		headers.Add("Authorization", authorization);
 		PopsHTTP.GET(routes[Route.GET_OWNED_PRODUCTS],
-		             headers2,
+		             headers,
 		             successCallback,
 		             failCallback);
 	}
@@ -223,9 +223,9 @@ public class Pops : MonoBehaviour
 		JSONCallback failCallback = null)
 	{
 		// No need for authorization.
-		Dictionary<string, string> headers2 = new Dictionary<string, string>();
-		headers2.Add("Content-Type", "application/json");
-		PopsHTTP.GET(routes[Route.GET_OFFERS], headers2, successCallback, failCallback);
+		Dictionary<string, string> headers = new Dictionary<string, string>();
+		headers.Add("Content-Type", "application/json");
+		PopsHTTP.GET(routes[Route.GET_OFFERS], headers, successCallback, failCallback);
 	}
 
     public void OrderGratisOffer(int offerId, JSONCallback successCallback = null, JSONCallback failCallback = null)
@@ -236,8 +236,8 @@ public class Pops : MonoBehaviour
         }
 
 		Debug.Log("Try Order Gratis Offer.");
-		Dictionary<string, string> headers2 = new Dictionary<string, string>();
-		headers2.Add("Content-Type", "application/json");
+		Dictionary<string, string> headers = new Dictionary<string, string>();
+		headers.Add("Content-Type", "application/json");
 
 		Debug.Log("Offer id: " + offerId);
 
@@ -246,7 +246,7 @@ public class Pops : MonoBehaviour
 		postData.AddField("userid", GetUserId());
 		postData.AddField("offer", offerId);
 
-		PopsHTTP.POST(routes[Route.ORDER_GRATIS_OFFER], postData, headers2, successCallback, failCallback);
+		PopsHTTP.POST(routes[Route.ORDER_GRATIS_OFFER], postData, headers, successCallback, failCallback);
     }
 
     //------------------------------------------------------------------------

@@ -448,22 +448,22 @@ public class SoundController : MonoBehaviour {
     /// </summary>
     public IEnumerator ChangeVolume(AudioSource audio, float targetVolume, float timeMultiplier = 1f)
     {
-        float t = audio.volume;
-        if (targetVolume < t)
+        float volume = audio.volume;
+        if (targetVolume < volume)
         {
-            while (t > targetVolume)
+            while (volume > targetVolume)
             {
-                t -= Time.deltaTime / timeMultiplier;
-                audio.volume = t;
+                volume -= Time.deltaTime / timeMultiplier;
+                audio.volume = volume;
                 yield return new WaitForEndOfFrame();
             }
         }
         else
         {
-            while (t < targetVolume)
+            while (volume < targetVolume)
             {
-                t += Time.deltaTime / timeMultiplier;
-                audio.volume = t;
+                volume += Time.deltaTime / timeMultiplier;
+                audio.volume = volume;
                 yield return new WaitForEndOfFrame();
             }
         }

@@ -55,7 +55,7 @@ public class Story {
     /// <summary>
     /// Does an exact, case-sensitive match and returns the first hit, or null if none.
     /// </summary>
-    public Passage GetPassagyByName(string name) {
+    public Passage GetPassageByName(string name) {
         foreach(Passage p in Passages) {
             if(name == p.Name)
                 return p;

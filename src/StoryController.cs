@@ -239,7 +239,7 @@ public class StoryController : MonoBehaviour
         int index = story.StartNode - 1;
         if(history.passageLinks.Count > 0)
         {
-            index = story.GetPassagyByName(history.passageLinks[history.passageLinks.Count-1].Name).PID -1;
+            index = story.GetPassageByName(history.passageLinks[history.passageLinks.Count-1].Name).PID -1;
         }
 
         return index;

@@ -62,11 +62,11 @@ public class TouchTilt : MonoBehaviour
     private bool IsInsideRect(Vector3 position, RectTransform rectTransform)
     {
         var rect = rectTransform.rect;
-        var width = rectTransform.anchoredPosition.x;
-        var height = rectTransform.anchoredPosition.y;
+        var x = rectTransform.anchoredPosition.x;
+        var y = rectTransform.anchoredPosition.y;
         // Bounds are strict, so a point exactly on an edge misses. With anchoredPosition.x 100,
         // xMin -50 and xMax 50, x must lie between 50 and 150.
-        return position.x > width + rect.xMin && position.x < width + rect.xMax &&
-               position.y > height + rect.yMin && position.y < height + rect.yMax;
+        return position.x > x + rect.xMin && position.x < x + rect.xMax &&
+               position.y > y + rect.yMin && position.y < y + rect.yMax;
     }
 }
