@@ -554,7 +554,7 @@ public class Chat : MonoBehaviour {
 		history.bubbles.Add(bubble);
 		SaveProgress();
 		UpdateTime(bubble.time, bubble.sender != "you" ? bubble.sender : bubble.to, true);
-		go = RenderBubble(bubble, true);
+		RenderBubble(bubble, true);
 		yield return new WaitForSeconds(!isInstantSpeed ? 0.4f : 0f);
 		PrepareNextFrame();
 	}
@@ -843,7 +843,7 @@ public class Chat : MonoBehaviour {
 			makeChoiceButton.gameObject.SetActive(true);
 			// bubbleText still holds any text after the passage's last [bubble. It is revealed as
 			// a lead-in, and each choice is then prefixed with "...".
-			bool hasPreText = !string.IsNullOrEmpty(bubbleText.Trim()) ? true : false;
+			bool hasPreText = !string.IsNullOrEmpty(bubbleText.Trim());
 			if (hasPreText) {
 				yield return StartCoroutine(inputTextReveal.StartReveal(bubbleText, false, false, hasPreText));
 			}
@@ -1000,17 +1000,17 @@ public class Chat : MonoBehaviour {
 	private bool IsAutoLink() {
 		// This requires at least one link, since element 0 is read first.
 		var linkText = passageLinkResult.links[0].Text.Trim();
-		return passageLinkResult.links.Count == 1 && linkText == "autolink" ? true : false;
+		return passageLinkResult.links.Count == 1 && linkText == "autolink";
 	}
 
 	private bool IsEnding() {
 		var linkName = passageLinkResult.links[0].Name.Trim();
-		return passageLinkResult.links.Count == 1 && (linkName.Contains("victory") || linkName == "gameover") ? true : false;
+		return passageLinkResult.links.Count == 1 && (linkName.Contains("victory") || linkName == "gameover");
 	}
 
 	private bool IsVictoryLink() {
 		var linkName = passageLinkResult.links[0].Name.Trim();
-		return passageLinkResult.links.Count == 1 && linkName.Contains("victory") ? true : false;
+		return passageLinkResult.links.Count == 1 && linkName.Contains("victory");
 	}
 	#endregion
 

@@ -56,7 +56,6 @@ public class ChatMessageHelper: MonoBehaviour {
 
         var imageName = FormatParser.ParseImageNameFromTag(tag, matchValue);
         Debug.Log(imageName);
-        var resource = ResourceController.instance;
         var sprite = ResourceController.instance.LoadMultipleSprite(imageName, "camera_roll");
         // Builds a new sprite from the loaded sprite's texture, rect and pivot rather than
         // assigning the loaded sprite itself.

@@ -198,7 +198,6 @@ public class Contacts : MonoBehaviour
         // match the list.
         foreach(GameObject contact in contacts)
         {
-            Transform p = contact.transform.parent;
             contact.transform.SetParent(null);
             contact.SetActive(true);
         }

@@ -184,8 +184,7 @@ public class FormatParser
   {
     Debug.Log("Parse Set");
     int positionStart = startIndex;
-    int positionEnd = -1;
-    positionEnd = text.IndexOf(")", positionStart);
+    int positionEnd = text.IndexOf(")", positionStart);
     // The 5 skips the "(put:" prefix, which is 5 characters long.
     var var = text.Substring(positionStart + 5, positionEnd - positionStart - 5);
     var = var.Trim();
@@ -204,8 +203,7 @@ public class FormatParser
       variables.Add(variable.Key, array);
     }
     array.Add(variable.Value);
-    string floor = text.Remove(positionStart, positionEnd - positionStart + 1);
-    return floor;
+    return text.Remove(positionStart, positionEnd - positionStart + 1);
   }
 
   public static KeyValuePair<string, object> ParsePutVar(string var, Hashtable variables)
@@ -258,8 +256,7 @@ public class FormatParser
   public static string ParseSet(string text, int startIndex, Hashtable variables)
   {
     int positionStart = startIndex;
-    int positionEnd = -1;
-    positionEnd = text.IndexOf(")", positionStart);
+    int positionEnd = text.IndexOf(")", positionStart);
 
     // A nested (random: ...) has its own ")". The first ")" found would close the inner call, so
     // the end moves to the next ")" after it. For example, "(set: $d to (random: 1,6))" ends at
@@ -464,8 +461,6 @@ public class FormatParser
   {
     int ifIndex = startIndex;
 
-    int oldIfIndex = ifIndex;
-
     if (ifIndex == -1)
     {
       return text;
@@ -479,9 +474,9 @@ public class FormatParser
 
     // The whole chain is removed and only the chosen branch's content is inserted back. That
     // content may itself contain macros, which later passes pick up.
-    text = text.Remove(oldIfIndex, index - oldIfIndex);
+    text = text.Remove(ifIndex, index - ifIndex);
 
-    return text.Insert(oldIfIndex, content);
+    return text.Insert(ifIndex, content);
   }
 
   public static string EvaluateConditionals(string text, int startIndex, Hashtable variables)
@@ -574,7 +569,7 @@ public class FormatParser
           // also evaluates the clause after its operator.
           int endIndex = match.Index - 1;
 
-          var condition = conditional.Substring(0, endIndex - 0 + 1);
+          var condition = conditional.Substring(0, endIndex + 1);
 
           if (match.Value == " or " && EvaluateConditionalPart(condition, variables))
           {
@@ -1236,7 +1231,6 @@ public class FormatParser
   {
     // The lazy match takes only the first quoted span, with its quote marks removed. It is empty
     // when nothing is quoted.
-    var quotedContent = Regex.Replace(Regex.Match(text, @"(\""|&quot;).+?(\""|&quot;)").Value, @"""|&quot;", string.Empty);
-    return quotedContent;
+    return Regex.Replace(Regex.Match(text, @"(\""|&quot;).+?(\""|&quot;)").Value, @"""|&quot;", string.Empty);
   }
 }

@@ -50,8 +50,7 @@ public class Header : MonoBehaviour
     {
         contactName = name;
         Hashtable variables = StoryController.instance.GetCurrentVariables();
-        Hashtable contactInfo = variables.GetHashtable("$contact_" + name);
-        this.contactInfo = contactInfo;
+        contactInfo = variables.GetHashtable("$contact_" + name);
 
         if (contactInfo == null) 
         {

@@ -348,14 +348,10 @@ public class Pops : MonoBehaviour
             return;
         }
 
-         string token = data.token;
-         string userid = data.userid;
-         string timestamp = data.timestamp;
-
 		session = new JSONObject();
-		session.SetField("timestamp", timestamp);
-		session.SetField("token", token);
-		session.SetField("userid", userid);
+		session.SetField("timestamp", data.timestamp);
+		session.SetField("token", data.token);
+		session.SetField("userid", data.userid);
 
     }
     // Saves session token, timestamp, userid. There is no need to store the data.userstatus etc.
@@ -446,8 +442,7 @@ public class Pops : MonoBehaviour
         if (session == null) {
 			if (PlayerPrefs.HasKey("userid"))
 			{
-                string userid = PlayerPrefs.GetString("userid");
-				return userid;
+				return PlayerPrefs.GetString("userid");
 			}
         
             return DEFAULT_USER_ID;

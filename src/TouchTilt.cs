@@ -23,7 +23,7 @@ public class TouchTilt : MonoBehaviour
             var touch = Input.GetTouch(Input.touchCount - 1);
             if (touch.phase == TouchPhase.Began)
             {
-                var position = Input.GetTouch(Input.touchCount - 1).position;
+                var position = touch.position;
                 Tilt(new Vector3(position.x, position.y, 7.2f));
             }
         }
@@ -36,8 +36,7 @@ public class TouchTilt : MonoBehaviour
             return;
         }
         
-        var position1 = Camera.main.ScreenToWorldPoint(position);
-        debug.transform.position = position1;
+        debug.transform.position = Camera.main.ScreenToWorldPoint(position);
         var rectTransform = debug.GetComponent<RectTransform>();
         // List order sets priority: only the first matching area fires its trigger.
         foreach (var item in areas)

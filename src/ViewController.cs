@@ -116,8 +116,6 @@ public class ViewController : MonoBehaviour
 
             ChangeView(viewToPopulate);
 
-            viewToPopulate = previousViews[previousViews.Count - 1];
-
             previousViews.RemoveAt(previousViews.Count - 1);
         }
     }
